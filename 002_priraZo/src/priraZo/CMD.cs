@@ -189,8 +189,8 @@ namespace priraZo
         {
             // The trailing separator keeps the prefix check from accepting a sibling folder such
             // as "jaldedorOffice2\a.docx", which shares the text "jaldedorOffice" but lies outside
-            // the documents folder.
-            string folder = Path.GetFullPath(getOfficeDocumentFolder()).TrimEnd(new char[] { '/', '\\' }) + "\\";
+            // the documents folder. It is the system's own separator, as GetFullPath writes it.
+            string folder = Path.GetFullPath(getOfficeDocumentFolder()).TrimEnd(new char[] { '/', '\\' }) + Path.DirectorySeparatorChar;
             // GetFullPath collapses ".." segments, so "..\x.docx" resolves to Documents\x.docx and
             // fails the check below. A rooted filename replaces the folder in Path.Combine, and so
             // it fails the check as well.
@@ -213,7 +213,8 @@ namespace priraZo
             }
 
             // Missing keys in the posted JSON ("type", "filename", "Template", "Translation") make
-            // the model lookups fail with an exception. In that case no -ERR response is set.
+            // the model lookups fail with an exception, which the server answers with -ERR and
+            // the exception's message.
             JsonData model = JsonMapper.ToObject(Form["doc"]);
             string type = model["type"].ToString();
             if (type.Equals("word", StringComparison.OrdinalIgnoreCase))
@@ -296,8 +297,9 @@ namespace priraZo
 
         private void openOfficeFolder_post()
         {
-            // This opens Explorer on the folder and does not wait for it to close.
-            Process.Start("explorer.exe", getOfficeDocumentFolder());
+            // This opens Explorer on the folder and does not wait for it to close. The folder is
+            // quoted, so that it reaches Explorer whole, spaces and backslashes included.
+            Process.Start("explorer.exe", string.Format("\"{0}\"", getOfficeDocumentFolder()));
         }
 
         private void print_post()
