@@ -59,6 +59,7 @@ namespace Tests
 
         [Theory]
         [InlineData("word", "report.docx")]
+        [InlineData("excel", "sheet.xlsx")]
         public void OfficeDocument_StoresTheTemplateInTheDocumentsFolder(string type, string filename)
         {
             string doc = "{\"type\":\"" + type + "\",\"filename\":\"{0}\",\"Template\":\"AP8B\",\"Translation\":[{\"TAG\":\"#a\",\"TAGV\":\"b\"}]}";
@@ -93,6 +94,8 @@ namespace Tests
         [Theory]
         [InlineData("print", "word", "report.docx")]
         [InlineData("view", "word", "report.docx")]
+        [InlineData("print", "excel", "sheet.xlsx")]
+        [InlineData("view", "excel", "sheet.xlsx")]
         public void PrintAndView_CheckTheFilenameAndReachOffice(string path, string type, string filename)
         {
             string doc = "{\"type\":\"" + type + "\",\"filename\":\"{0}\"}";

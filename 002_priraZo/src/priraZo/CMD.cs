@@ -217,21 +217,24 @@ namespace priraZo
             // the exception's message.
             JsonData model = JsonMapper.ToObject(Form["doc"]);
             string type = model["type"].ToString();
-            if (type.Equals("word", StringComparison.OrdinalIgnoreCase))
+            bool isWord = type.Equals("word", StringComparison.OrdinalIgnoreCase);
+            if (!isWord && !type.Equals("excel", StringComparison.OrdinalIgnoreCase)) return;
+
+            string filepath = getOfficeDocumentPath(model["filename"].ToString());
+            if (filepath == null)
             {
-                string filepath = getOfficeDocumentPath(model["filename"].ToString());
-                if (filepath == null)
-                {
-                    Err("无效的文件名 !");
-                    return;
-                }
-                // The template arrives Base64-encoded. Invalid Base64 throws FormatException
-                // before any file is written.
-                byte[] data = Convert.FromBase64String(model["Template"].ToString());
+                Err("无效的文件名 !");
+                return;
+            }
+            // The template arrives Base64-encoded. Invalid Base64 throws FormatException
+            // before any file is written.
+            byte[] data = Convert.FromBase64String(model["Template"].ToString());
 
-                //  存储文件
-                File.WriteAllBytes(filepath, data);
+            //  存储文件
+            File.WriteAllBytes(filepath, data);
 
+            if (isWord)
+            {
                 //  Word实例
                 COMObj word = new COMObj(Activator.CreateInstance(Type.GetTypeFromProgID("word.application")));
                 try
@@ -269,8 +272,38 @@ namespace priraZo
                     word.invokeMethod("Quit", false);
                 }
             }
-            else if (type.Equals("excel", StringComparison.OrdinalIgnoreCase))
+            else
             {
+                //  Excel实例
+                COMObj excel = new COMObj(Activator.CreateInstance(Type.GetTypeFromProgID("excel.application")));
+                try
+                {
+                    COMObj books = new COMObj(excel.getProperty("Workbooks"));
+                    books.invokeMethod("Open", filepath);
+                    COMObj book = new COMObj(excel.getProperty("ActiveWorkbook"));
+                    COMObj sheets = new COMObj(book.getProperty("Worksheets"));
+                    int count = int.Parse(sheets.getProperty("Count").ToString());
+                    JsonData translation = model["Translation"];
+                    // As in Word, replacements run in array order, on every worksheet.
+                    for (int i = 0; i < translation.Count; i++)
+                    {
+                        object tag = translation[i]["TAG"].ToString();
+                        object tagv = translation[i]["TAGV"].ToString();
+                        for (int s = 1; s <= count; s++)
+                        {
+                            COMObj sheet = new COMObj(sheets.getProperty("Item", s));
+                            COMObj cells = new COMObj(sheet.getProperty("Cells"));
+                            cells.invokeMethod("Replace", tag, tagv);
+                        }
+                    }
+                    //  保存
+                    book.invokeMethod("Save");
+                    Msg(model["filename"].ToString());
+                }
+                finally
+                {
+                    excel.invokeMethod("Quit");
+                }
             }
         }
 
@@ -314,15 +347,18 @@ namespace priraZo
 
             JsonData model = JsonMapper.ToObject(Form["doc"]);
             string type = model["type"].ToString();
-            if (type.Equals("word", StringComparison.OrdinalIgnoreCase))
-            {
-                string filepath = getOfficeDocumentPath(model["filename"].ToString());
-                if (filepath == null)
-                {
-                    Err("无效的文件名 !");
-                    return;
-                }
+            bool isWord = type.Equals("word", StringComparison.OrdinalIgnoreCase);
+            if (!isWord && !type.Equals("excel", StringComparison.OrdinalIgnoreCase)) return;
 
+            string filepath = getOfficeDocumentPath(model["filename"].ToString());
+            if (filepath == null)
+            {
+                Err("无效的文件名 !");
+                return;
+            }
+
+            if (isWord)
+            {
                 //  Word实例
                 COMObj word = new COMObj(Activator.CreateInstance(Type.GetTypeFromProgID("word.application")));
                 try
@@ -339,8 +375,21 @@ namespace priraZo
                     word.invokeMethod("Quit", false);
                 }
             }
-            else if (type.Equals("excel", StringComparison.OrdinalIgnoreCase))
+            else
             {
+                //  Excel实例
+                COMObj excel = new COMObj(Activator.CreateInstance(Type.GetTypeFromProgID("excel.application")));
+                try
+                {
+                    COMObj books = new COMObj(excel.getProperty("Workbooks"));
+                    books.invokeMethod("Open", filepath);
+                    COMObj book = new COMObj(excel.getProperty("ActiveWorkbook"));
+                    book.invokeMethod("PrintOut");
+                }
+                finally
+                {
+                    excel.invokeMethod("Quit");
+                }
             }
         }
 
@@ -356,15 +405,18 @@ namespace priraZo
 
             JsonData model = JsonMapper.ToObject(Form["doc"]);
             string type = model["type"].ToString();
-            if (type.Equals("word", StringComparison.OrdinalIgnoreCase))
-            {
-                string filepath = getOfficeDocumentPath(model["filename"].ToString());
-                if (filepath == null)
-                {
-                    Err("无效的文件名 !");
-                    return;
-                }
+            bool isWord = type.Equals("word", StringComparison.OrdinalIgnoreCase);
+            if (!isWord && !type.Equals("excel", StringComparison.OrdinalIgnoreCase)) return;
 
+            string filepath = getOfficeDocumentPath(model["filename"].ToString());
+            if (filepath == null)
+            {
+                Err("无效的文件名 !");
+                return;
+            }
+
+            if (isWord)
+            {
                 //  Word实例
                 COMObj word = new COMObj(Activator.CreateInstance(Type.GetTypeFromProgID("word.application")));
                 // Word is left running and visible here, with no Quit, so the user can keep
@@ -374,8 +426,13 @@ namespace priraZo
                 COMObj doc = new COMObj(word.getProperty("Documents"));
                 doc.invokeMethod("Open", filepath);
             }
-            else if (type.Equals("excel", StringComparison.OrdinalIgnoreCase))
+            else
             {
+                //  Excel实例, left running and visible like Word
+                COMObj excel = new COMObj(Activator.CreateInstance(Type.GetTypeFromProgID("excel.application")));
+                excel.setProperty("Visible", true);
+                COMObj books = new COMObj(excel.getProperty("Workbooks"));
+                books.invokeMethod("Open", filepath);
             }
         }
 
