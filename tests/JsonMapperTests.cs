@@ -25,6 +25,12 @@ namespace Tests
             public string Label;
         }
 
+        public struct Spot
+        {
+            public int X;
+            public string Label;
+        }
+
         [Fact]
         public void ToObject_ReadsNestedJson()
         {
@@ -116,6 +122,13 @@ namespace Tests
             Point point = JsonMapper.ParseFromJsonData<Point>(JsonMapper.ToObject("{\"X\":\"5\",\"Label\":\"l\",\"Other\":1}"));
             Assert.Equal(5, point.X);
             Assert.Equal("l", point.Label);
+
+            Spot spot = JsonMapper.ParseFromJsonData<Spot>("{\"X\":3,\"Label\":\"s\"}");
+            Assert.Equal(3, spot.X);
+            Assert.Equal("s", spot.Label);
+
+            Assert.Equal(new List<int> { 1, -2 }, JsonMapper.ParseFromJsonData<List<int>>("[1,-2]"));
+            Assert.Equal(new List<string> { "a", "5" }, JsonMapper.ParseFromJsonData<List<string>>("[\"a\",5]"));
 
             Dictionary<string, string> dictionary = new Dictionary<string, string> { { "k", "v" }, { "k2", "" } };
             Assert.Equal(dictionary, JsonMapper.ParseFromJsonData<Dictionary<string, string>>(JsonMapper.ToObject(dictionary)));

@@ -8,6 +8,7 @@
 /// </summary>
 #endregion
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -20,7 +21,7 @@ namespace WelroRa.URIResource
     {
         /// <summary>
         /// Filled lazily per type by AddObjectMetadata and only read afterwards; entries are never
-        /// removed.
+        /// removed. It is a concurrent dictionary, so reads need no lock while another thread adds.
         /// </summary>
         static private IDictionary<Type, ObjectMetadata> object_metadata;
         private static readonly object object_metadata_lock ;
@@ -89,7 +90,7 @@ namespace WelroRa.URIResource
             // 初始化一个存放类型的list
             object_metadata_lock = new object();
             // The lock object is assigned first so it exists before any metadata can be added.
-            object_metadata = new Dictionary<Type, ObjectMetadata>();
+            object_metadata = new ConcurrentDictionary<Type, ObjectMetadata>();
             simpletype_array = new List<Type>();
 
             // json中基本类型为:整数,浮点数,布尔值,字符串,null
@@ -365,7 +366,8 @@ namespace WelroRa.URIResource
         { 
             // Reference types get a fresh instance from new T(); value types start from their zero
             // value.
-            T o = default(T)==null ? new T() : default(T);
+            // Held as object, so a struct is boxed once and SetValue below fills the value returned.
+            object o = default(T)==null ? new T() : default(T);
 
             //判断类型
             if (o.GetType().Equals(typeof(Dictionary<string, string>)))
@@ -381,15 +383,23 @@ namespace WelroRa.URIResource
             else if (o is System.Collections.IList)
             {
                 // A non-array input gives back the empty list rather than failing.
-                if (!jd.IsArray) return o;
+                if (!jd.IsArray) return (T)o;
                     
                 var json = jd;
 
                 var types = typeof(T).GetGenericArguments();
 
                 // Only lists with exactly one generic argument, such as List<T>, are filled.
-                if (types.Length != 1) return o;
+                if (types.Length != 1) return (T)o;
 
+                // Simple element types are converted from the element's text, as members are below;
+                // ParseFromJsonData can't take them, since string has no new() and int no members.
+                if (simpletype_array.Contains(types[0]))
+                {
+                    foreach (var jddv in json.inst_array)
+                        ((System.Collections.IList)o).Add(types[0] == typeof(Guid) ? new Guid(jddv.ToString()) : Convert.ChangeType(jddv.ToString(), types[0]));
+                    return (T)o;
+                }
                 
                 // The parameter types pick the JsonData overload rather than the string one. The
                 // element type is known only at run time, so the generic method is closed by
@@ -487,7 +497,7 @@ namespace WelroRa.URIResource
                 }
             }
 
-            return o;
+            return (T)o;
         }
 
 
