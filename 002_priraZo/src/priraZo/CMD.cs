@@ -368,7 +368,9 @@ namespace priraZo
                     //  获得活动Document对象
                     doc.invokeMethod("Open", filepath);
                     COMObj wd = new COMObj(word.getProperty("ActiveDocument"));
-                    wd.invokeMethod("PrintOut");
+                    // Background false: PrintOut returns once the job is spooled, so Quit below
+                    // doesn't cancel it.
+                    wd.invokeMethod("PrintOut", false);
                 }
                 finally
                 {
