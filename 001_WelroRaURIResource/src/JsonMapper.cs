@@ -392,12 +392,15 @@ namespace WelroRa.URIResource
                 // Only lists with exactly one generic argument, such as List<T>, are filled.
                 if (types.Length != 1) return (T)o;
 
+                var list = o as System.Collections.IList;
+
                 // Simple element types are converted from the element's text, as members are below;
-                // ParseFromJsonData can't take them, since string has no new() and int no members.
+                // ParseFromJsonData can't take them: string has no new(), and an int element is no
+                // JSON object with members to read.
                 if (simpletype_array.Contains(types[0]))
                 {
                     foreach (var jddv in json.inst_array)
-                        ((System.Collections.IList)o).Add(types[0] == typeof(Guid) ? new Guid(jddv.ToString()) : Convert.ChangeType(jddv.ToString(), types[0]));
+                        list.Add(types[0] == typeof(Guid) ? new Guid(jddv.ToString()) : Convert.ChangeType(jddv.ToString(), types[0]));
                     return (T)o;
                 }
                 
@@ -406,8 +409,6 @@ namespace WelroRa.URIResource
                 // reflection.
                 MethodInfo m_info = typeof(JsonMapper).GetMethod("ParseFromJsonData", new Type[]{typeof(JsonData)});
                 MethodInfo m_data = m_info.MakeGenericMethod(types[0]);
-
-                var list = o as System.Collections.IList;
 
                 foreach (var jddv in json.inst_array)
                 {
