@@ -124,55 +124,55 @@ namespace WelroRa.URIResource
 
             // 考虑到json中的类型包括:整数,浮点数,布尔值,字符串,null
             // 其他的类型都为对象或者数组,此处把采用的类型封装为JsonData
-            IJsonWrapper a = new JsonData();
+            IJsonWrapper instance = new JsonData();
 
             // Any token not handled below (for example an ObjectEnd) returns a JsonData with no
             // type set.
             if( reader.Token == JsonToken.String)
             {
                 //当值为字符串格式时:a:"b" 
-                a.SetString( (string) reader.Value);
-                return a;
+                instance.SetString( (string) reader.Value);
+                return instance;
             }
 
             if (reader.Token == JsonToken.Double)
             {
                 //当值为:a:3.5
-                a.SetDouble((double)reader.Value); return a;
+                instance.SetDouble((double)reader.Value); return instance;
             }
 
             if( reader.Token == JsonToken.Int)
             {
                 //a:20;
-                a.SetInt((int)reader.Value); return a;
+                instance.SetInt((int)reader.Value); return instance;
             }
 
             if (reader.Token == JsonToken.Long)
             {
-                a.SetLong((long)reader.Value); return a;
+                instance.SetLong((long)reader.Value); return instance;
             }
 
             if( reader.Token == JsonToken.Boolean )
             {
-                a.SetBoolean((bool)reader.Value);
-                return a;
+                instance.SetBoolean((bool)reader.Value);
+                return instance;
             }
 
             // 当值为数组格式,表示JsonType为数组
             if (reader.Token ==JsonToken.ArrayStart )
             {
-                a.SetJsonType(JsonType.Array);
+                instance.SetJsonType(JsonType.Array);
 
                 // 当值有多个时，再次读取，遍历添加数组中的数据
                 while (true)
                 {
-                    IJsonWrapper b = ReadValue(reader);
+                    IJsonWrapper item = ReadValue(reader);
                     // Null marks both a JSON null and the end of the array, so the token decides.
                     // In [1,null] the null has token Null and is added as an element; only
                     // ArrayEnd stops the loop.
-                    if (reader.Token == JsonToken.ArrayEnd && b ==null)
+                    if (reader.Token == JsonToken.ArrayEnd && item ==null)
                         break;
-                    a.Add(b);
+                    instance.Add(item);
                 }
             }
 
@@ -182,7 +182,7 @@ namespace WelroRa.URIResource
             /// }
             else if( reader.Token == JsonToken.ObjectStart )
             {
-                a.SetJsonType( JsonType.Object );
+                instance.SetJsonType( JsonType.Object );
 
                 // 获取内容，以Dictionary的格式保存 
                 while(true)
@@ -197,10 +197,10 @@ namespace WelroRa.URIResource
                     string key = (string)reader.Value;
 
                     //递归遍历,保存数据到内存
-                    ((System.Collections.IDictionary)a)[key] = ReadValue(reader);
+                    ((System.Collections.IDictionary)instance)[key] = ReadValue(reader);
                 }
             }
-            return a;
+            return instance;
         }
         /// <summary>
         /// 转化为JsonData
@@ -246,21 +246,21 @@ namespace WelroRa.URIResource
             if (m_info != null)
             {
                 //根据调用创建的对象来调用对象的方法
-                var o_in = m_info.Invoke(obj, null) as System.Collections.IEnumerator;
+                var enumerator = m_info.Invoke(obj, null) as System.Collections.IEnumerator;
 
                 // A Dictionary also lands here. Its enumerator yields KeyValuePair entries, and
                 // reflection turns each one into an object with "Key" and "Value" members, the
                 // shape ParseFromJsonData reads back.
-                if (o_in != null)
+                if (enumerator != null)
                 {
                         // JsonData(JsonType)
                         // 以JsonType为数组的方式保存数据
                         json_data = new JsonData(JsonType.Array);
 
-                        while (o_in.MoveNext())
+                        while (enumerator.MoveNext())
                         {
                             //将值封装为JsonData对象
-                            var value = ConvertToJsonData<Object>(o_in.Current);
+                            var value = ConvertToJsonData<Object>(enumerator.Current);
                             // Only top-level elements see the convertor; nested conversions pass
                             // null.
                             if (convertor != null) convertor(value);
@@ -348,12 +348,11 @@ namespace WelroRa.URIResource
         /// 将字符串解析为对象
         /// </summary>
         /// <typeparam name="T">对象类型</typeparam>
-        /// <param name="jdv">字符串参数</param>
+        /// <param name="json">字符串参数</param>
         /// <returns></returns>
-        public static T ParseFromJsonData<T>(string jdv) where T : new()
+        public static T ParseFromJsonData<T>(string json) where T : new()
         {
-            JsonData tmp = ToObject(jdv);
-            return ParseFromJsonData<T>(tmp);
+            return ParseFromJsonData<T>(ToObject(json));
         }
 
         /// <summary>
@@ -384,8 +383,6 @@ namespace WelroRa.URIResource
             {
                 // A non-array input gives back the empty list rather than failing.
                 if (!jd.IsArray) return (T)o;
-                    
-                var json = jd;
 
                 var types = typeof(T).GetGenericArguments();
 
@@ -399,8 +396,8 @@ namespace WelroRa.URIResource
                 // JSON object with members to read.
                 if (simpletype_array.Contains(types[0]))
                 {
-                    foreach (var jddv in json.inst_array)
-                        list.Add(types[0] == typeof(Guid) ? new Guid(jddv.ToString()) : Convert.ChangeType(jddv.ToString(), types[0]));
+                    foreach (var element in jd.inst_array)
+                        list.Add(types[0] == typeof(Guid) ? new Guid(element.ToString()) : Convert.ChangeType(element.ToString(), types[0]));
                     return (T)o;
                 }
                 
@@ -410,10 +407,9 @@ namespace WelroRa.URIResource
                 MethodInfo m_info = typeof(JsonMapper).GetMethod("ParseFromJsonData", new Type[]{typeof(JsonData)});
                 MethodInfo m_data = m_info.MakeGenericMethod(types[0]);
 
-                foreach (var jddv in json.inst_array)
+                foreach (var element in jd.inst_array)
                 {
-                    object tmpO = m_data.Invoke(null, new object[] { jddv });
-                    list.Add(tmpO);
+                    list.Add(m_data.Invoke(null, new object[] { element }));
                 }
 
             }
