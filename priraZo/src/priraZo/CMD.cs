@@ -205,8 +205,7 @@ namespace priraZo
         private void officedocument_post()
         {
             //  判断是否安装了Office组件
-            bool done = OfficeOperator.IsInstall();
-            if (!done)
+            if (!OfficeOperator.IsInstall())
             {
                 Err("Microsoft Office 未安装 !");
                 return;
@@ -338,8 +337,7 @@ namespace priraZo
         private void print_post()
         {
             //  判断是否安装了Office组件
-            bool done = OfficeOperator.IsInstall();
-            if (!done)
+            if (!OfficeOperator.IsInstall())
             {
                 Err("Microsoft Office 未安装 !");
                 return;
@@ -398,8 +396,7 @@ namespace priraZo
         private void view_post()
         {
             //  判断是否安装了Office组件
-            bool done = OfficeOperator.IsInstall();
-            if (!done)
+            if (!OfficeOperator.IsInstall())
             {
                 Err("Microsoft Office 未安装 !");
                 return;
